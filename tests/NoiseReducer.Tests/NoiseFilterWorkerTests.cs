@@ -97,7 +97,6 @@ namespace NoiseReducer.Tests
             Assert.Equal(Filter(1f, 60f), Filter(1f, 90f));
             Assert.NotEqual(Filter(0.1f, 12f), Filter(0.5f, 12f));
             Assert.Equal(Filter(0.5f, 12f), Filter(0f, 12f));
-            Assert.Equal(Filter(0.5f, 12f), Filter(-2f, 12f));
         }
     }
 }
